@@ -10,19 +10,6 @@ namespace UniqueID.Tests
     // directory, which belongs to the whole process: the cases stay in this one class.
     public class GetUniqueIDTests : IDisposable
     {
-        private static readonly string[] OperatingSystem =
-        {
-            "Caption=Microsoft Windows 10 Pro",
-            "OSLanguage=1041",
-            "SerialNumber=00330-80000-00000-AA123",
-            "Version=10.0.19045",
-            "ProductType=1",
-            "ServicePackMajorVersion=0",
-            "ServicePackMinorVersion=0",
-            "OperatingSystemSKU=48",
-        };
-        private static readonly string[] ComputerSystemProduct = { "UUID=4C4C4544-0042-3510-8052-B4C04F384D32" };
-
         private readonly string previousDirectory = Directory.GetCurrentDirectory();
         private readonly string machine = Directory.CreateTempSubdirectory().FullName;
 
@@ -32,17 +19,18 @@ namespace UniqueID.Tests
             Directory.Delete(machine, true);
         }
 
-        // The sample machine, with one line of a class file replaced by change ("Name=Value");
-        // an empty change leaves that class with no instance.
+        // The example's sample machine, with one line of a class file replaced by change
+        // ("Name=Value"); an empty change leaves that class with no instance.
         private void UseMachine(string osChange, string productChange)
         {
-            Write("Win32_OperatingSystem", OperatingSystem, osChange);
-            Write("Win32_ComputerSystemProduct", ComputerSystemProduct, productChange);
+            Write("Win32_OperatingSystem", osChange);
+            Write("Win32_ComputerSystemProduct", productChange);
             Directory.SetCurrentDirectory(machine);
         }
 
-        private void Write(string className, string[] lines, string change)
+        private void Write(string className, string change)
         {
+            string[] lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, className + ".txt"));
             if (change != null)
             {
                 string name = change.Split('=')[0] + "=";
