@@ -170,7 +170,7 @@ namespace UniqueID
 
             // WMIオブジェクトを作成
             try{
-                ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
                 OSVERSIONINFOEX structOsvi = new OSVERSIONINFOEX();
                 // GetVersionEx reads this size field to know which struct layout is passed, so it
                 // must be set before the call.
@@ -194,7 +194,8 @@ namespace UniqueID
                 uint uiReturnedProductType;
                 // マネージメントオブジェクトからプロパティ値をコピー
                 // 選択されたオブジェクト変数に、OSのバージョン情報が格納
-                foreach (System.Management.ManagementObject ManageObject in multiClass.Get()) {
+                using ManagementObjectCollection multiClassResults = multiClass.Get();
+                foreach (System.Management.ManagementObject ManageObject in multiClassResults) {
                     // When OSLanguage is one of the listed values, the Caption text is used. For
                     // any other value, the name is built from four fields, each as 8 hex digits
                     // (32 characters in total). For example, major version 6 becomes "00000006".
@@ -236,11 +237,12 @@ namespace UniqueID
             // WMIオブジェクトを作成
             try
             {
-                ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection multiClassResults = multiClass.Get();
 
                 // マネージメントオブジェクトからプロパティ値をコピー
                 // 選択されたオブジェクト変数に、OSのバージョン情報が格納
-                foreach (ManagementObject ManageObject in multiClass.Get())
+                foreach (ManagementObject ManageObject in multiClassResults)
                 {
                     // The last row wins. Prefixing "" turns a missing property into an empty
                     // string, which E0111 then reports.
@@ -269,10 +271,11 @@ namespace UniqueID
             try
             {
                 // WMIオブジェクトを作成
-                ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                using ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                using ManagementObjectCollection multiClassResults = multiClass.Get();
 
                 // The last row's UUID wins, as with the serial number.
-                foreach (ManagementObject ManageObject in multiClass.Get())
+                foreach (ManagementObject ManageObject in multiClassResults)
                 {
                     strOSSerialNumber = "" + ManageObject["UUID"];
                 }
@@ -307,7 +310,7 @@ namespace UniqueID
         private byte[] getHash(byte[] bSrc)
         {
             byte[] bResult = null;
-            var sha512 = new SHA256CryptoServiceProvider();
+            using var sha512 = new SHA256CryptoServiceProvider();
 
             // A null input is logged and returns null rather than throwing.
             if (bSrc != null)
@@ -328,7 +331,7 @@ namespace UniqueID
         private byte[] getHashSha1(byte[] bSrc)
         {
             byte[] bResult = null;
-            var sha1 = new SHA1CryptoServiceProvider();
+            using var sha1 = new SHA1CryptoServiceProvider();
 
             if (bSrc != null)
             {
@@ -348,8 +351,9 @@ namespace UniqueID
             string strVerResult = null;
 
             try{
-                ManagementObjectSearcher searcher_on_CIM2_root = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-                foreach (ManagementObject Obj in searcher_on_CIM2_root.Get())
+                using ManagementObjectSearcher searcher_on_CIM2_root = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection results_on_CIM2_root = searcher_on_CIM2_root.Get();
+                foreach (ManagementObject Obj in results_on_CIM2_root)
                 {
                     strVerResult = "" + Obj["Version"];
                 }

@@ -27,7 +27,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    // The stand-in holds no WMI resources, so Dispose has nothing to release.
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string className;
 
@@ -36,7 +42,9 @@ namespace System.Management
             className = query.Substring(query.IndexOf(" FROM ", StringComparison.OrdinalIgnoreCase) + 6).Trim();
         }
 
-        public List<ManagementObject> Get()
+        public void Dispose() { }
+
+        public ManagementObjectCollection Get()
         {
             string path = className + ".txt";
             if (!File.Exists(path))
@@ -44,7 +52,7 @@ namespace System.Management
                 throw new ManagementException("Invalid class");
             }
 
-            List<ManagementObject> rows = new List<ManagementObject>();
+            ManagementObjectCollection rows = new ManagementObjectCollection();
             ManagementObject row = null;
             foreach (string line in File.ReadAllLines(path))
             {
