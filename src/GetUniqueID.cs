@@ -359,11 +359,11 @@ namespace UniqueID
                 }
             }catch (ManagementException e){
                 System.Console.WriteLine("[getUUIDstr]An error occurred while querying for WMI data: " + e.Message);
-                return (false);
+                throw;
             }
             // Returns true only when the WMI Version string starts with "5.1". In that case
-            // getUniqueID hashes with SHA1; otherwise it uses SHA256. A ManagementException
-            // returns false, so the SHA256 path is taken.
+            // getUniqueID hashes with SHA1; otherwise it uses SHA256. A ManagementException is
+            // logged and rethrown, so no ID is made with a guessed hash.
             return(strVerResult.StartsWith("5.1"));
         }
 
