@@ -74,6 +74,16 @@ namespace UniqueID.Tests
             Assert.Equal(expected, refusal.Message);
         }
 
+        // Without the version, the hash algorithm is unknown: no ID is made with a guessed one.
+        [Fact]
+        public void GetUniqueIDRefusesWhenTheVersionQueryFails()
+        {
+            UseMachine(null, null);
+            File.Delete("Win32_OperatingSystem.txt");
+
+            Assert.Throws<System.Management.ManagementException>(() => new GetUniqueID().getUniqueID(4, "myseed"));
+        }
+
         [Fact]
         public void TestGetOSNameGivesTheUICultureLCID()
         {
