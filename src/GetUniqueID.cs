@@ -102,10 +102,10 @@ namespace UniqueID
 
             // Each byte becomes two letters, so SHA1 gives 40 letters and SHA256 gives 64. Both
             // are long enough for the 12-letter cut below.
-            string strHavingList = byteToStr(resultHash);
+            string strHash = byteToStr(resultHash);
 
             //12桁の文字列に整形する
-            string strResultID = strHavingList.Substring(0, 12);
+            string strResultID = strHash.Substring(0, 12);
 
             return (strResultID);
         }
@@ -266,7 +266,7 @@ namespace UniqueID
         /// </summary>
         private string getUUIDstr()
         {
-            string strOSSerialNumber = null;
+            string strUUID = null;
 
             try
             {
@@ -277,29 +277,29 @@ namespace UniqueID
                 // The last row's UUID wins, as with the serial number.
                 foreach (ManagementObject ManageObject in multiClassResults)
                 {
-                    strOSSerialNumber = "" + ManageObject["UUID"];
+                    strUUID = "" + ManageObject["UUID"];
                 }
             }catch (Exception){throw;}
 
-            if (strOSSerialNumber == null){
+            if (strUUID == null){
                 throw new Exception("E0112");
             }
 
-            if (strOSSerialNumber.Equals("")){
+            if (strUUID.Equals("")){
                 throw new Exception("E0113");
             }
 
             // An all-zero or all-F UUID does not identify one machine, so it is rejected instead
             // of being hashed.
-            if (strOSSerialNumber.Equals("00000000-0000-0000-0000-000000000000")){
+            if (strUUID.Equals("00000000-0000-0000-0000-000000000000")){
                 throw new Exception("E0114");
             }
 
-            if (strOSSerialNumber.Equals("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF")){
+            if (strUUID.Equals("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF")){
                 throw new Exception("E0115");
             }
 
-            return strOSSerialNumber;
+            return strUUID;
         }
 
         /// <summary>
@@ -310,12 +310,12 @@ namespace UniqueID
         private byte[] getHash(byte[] bSrc)
         {
             byte[] bResult = null;
-            using var sha512 = new SHA256CryptoServiceProvider();
+            using var sha256 = new SHA256CryptoServiceProvider();
 
             // A null input is logged and returns null rather than throwing.
             if (bSrc != null)
             {
-                bResult = sha512.ComputeHash(bSrc);
+                bResult = sha256.ComputeHash(bSrc);
             }else{
                 System.Console.WriteLine("[getHash]Input data is null.");
                 bResult = null;
