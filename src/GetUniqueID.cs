@@ -170,7 +170,7 @@ namespace UniqueID
 
             // WMIオブジェクトを作成
             try{
-                using ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
                 OSVERSIONINFOEX structOsvi = new OSVERSIONINFOEX();
                 // GetVersionEx reads this size field to know which struct layout is passed, so it
                 // must be set before the call.
@@ -194,8 +194,8 @@ namespace UniqueID
                 uint uiReturnedProductType;
                 // マネージメントオブジェクトからプロパティ値をコピー
                 // 選択されたオブジェクト変数に、OSのバージョン情報が格納
-                using ManagementObjectCollection multiClassResults = multiClass.Get();
-                foreach (System.Management.ManagementObject ManageObject in multiClassResults) {
+                using ManagementObjectCollection results = searcher.Get();
+                foreach (System.Management.ManagementObject ManageObject in results) {
                     // When OSLanguage is one of the listed values, the Caption text is used. For
                     // any other value, the name is built from four fields, each as 8 hex digits
                     // (32 characters in total). For example, major version 6 becomes "00000006".
@@ -237,12 +237,12 @@ namespace UniqueID
             // WMIオブジェクトを作成
             try
             {
-                using ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-                using ManagementObjectCollection multiClassResults = multiClass.Get();
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection results = searcher.Get();
 
                 // マネージメントオブジェクトからプロパティ値をコピー
                 // 選択されたオブジェクト変数に、OSのバージョン情報が格納
-                foreach (ManagementObject ManageObject in multiClassResults)
+                foreach (ManagementObject ManageObject in results)
                 {
                     // The last row wins. Prefixing "" turns a missing property into an empty
                     // string, which E0111 then reports.
@@ -271,11 +271,11 @@ namespace UniqueID
             try
             {
                 // WMIオブジェクトを作成
-                using ManagementObjectSearcher multiClass = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
-                using ManagementObjectCollection multiClassResults = multiClass.Get();
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                using ManagementObjectCollection results = searcher.Get();
 
                 // The last row's UUID wins, as with the serial number.
-                foreach (ManagementObject ManageObject in multiClassResults)
+                foreach (ManagementObject ManageObject in results)
                 {
                     strUUID = "" + ManageObject["UUID"];
                 }
@@ -351,9 +351,9 @@ namespace UniqueID
             string strVerResult = null;
 
             try{
-                using ManagementObjectSearcher searcher_on_CIM2_root = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-                using ManagementObjectCollection results_on_CIM2_root = searcher_on_CIM2_root.Get();
-                foreach (ManagementObject Obj in results_on_CIM2_root)
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection results = searcher.Get();
+                foreach (ManagementObject Obj in results)
                 {
                     strVerResult = "" + Obj["Version"];
                 }
