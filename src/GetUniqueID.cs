@@ -67,9 +67,7 @@ namespace UniqueID
         public string testGetOSName(){
             // This returns the numeric LCID of the UI culture, not an OS name. It matches the kind
             // of codes used in the OSLanguage list in getOSName.
-            string  strCultureinfoLCID=null;
-            strCultureinfoLCID = CultureInfo.CurrentUICulture.LCID.ToString();
-            return (strCultureinfoLCID);
+            return (CultureInfo.CurrentUICulture.LCID.ToString());
         }
 
         // フラグと文字列を指定してユニークなIDを返します。
@@ -105,9 +103,7 @@ namespace UniqueID
             string strHash = byteToStr(resultHash);
 
             //12桁の文字列に整形する
-            string strResultID = strHash.Substring(0, 12);
-
-            return (strResultID);
+            return (strHash.Substring(0, 12));
         }
 #endregion
 
@@ -195,7 +191,7 @@ namespace UniqueID
                 // マネージメントオブジェクトからプロパティ値をコピー
                 // 選択されたオブジェクト変数に、OSのバージョン情報が格納
                 using ManagementObjectCollection results = searcher.Get();
-                foreach (System.Management.ManagementObject ManageObject in results) {
+                foreach (ManagementObject ManageObject in results) {
                     // When OSLanguage is one of the listed values, the Caption text is used. For
                     // any other value, the name is built from four fields, each as 8 hex digits
                     // (32 characters in total). For example, major version 6 becomes "00000006".
@@ -374,7 +370,6 @@ namespace UniqueID
         /// <returns>変換済み文字列</returns>
         private string byteToStr(byte[] bSrc) 
         {
-            string strResult = null;
             StringBuilder sBuilder = new StringBuilder();
 
             // With null input the method returns null, and the Substring call in getUniqueID would
@@ -392,8 +387,7 @@ namespace UniqueID
                     sBuilder.AppendFormat("{0:c}", halfByteToStr(m));
                 }
             }
-            strResult = sBuilder.ToString() ?? "";
-            return (strResult);
+            return (sBuilder.ToString());
         }
 
         private char halfByteToStr(int halfByte) {
